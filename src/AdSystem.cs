@@ -1,0 +1,7 @@
+/// <summary>
+/// Ad networks named in the server settings' AndroidAds list.
+/// </summary>
+public enum AdSystem {
+	Chartboost,
+	Taptica
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public static class Quitter {
+
+	public static void Quit() {
+		Application.Quit();
+	}
+}

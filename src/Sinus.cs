@@ -1,0 +1,5 @@
+/// <summary>
+/// Type of BoardRenderer's sine field, which nothing reads.
+/// </summary>
+public class Sinus {
+}
