@@ -27,13 +27,25 @@ public class AutoSpriteControlBase : MonoBehaviour {
 
 	public void AddInputDelegate(EZInputDelegate del) { inputDelegates += del; }
 
-	/// <summary>Host: a tap sends PRESS, RELEASE and TAP to the input delegates, then invokes the method by name.</summary>
+	/// <summary>Host: a tap is a press and a release.</summary>
 	public virtual void Tap() {
-		foreach (POINTER_INFO.INPUT_EVENT evt in new[] { POINTER_INFO.INPUT_EVENT.PRESS, POINTER_INFO.INPUT_EVENT.RELEASE, POINTER_INFO.INPUT_EVENT.TAP }) {
-			POINTER_INFO ptr = new POINTER_INFO { evt = evt, isTap = true };
-			if (inputDelegates != null) inputDelegates(ref ptr);
-		}
+		Press();
+		Release();
+	}
+
+	/// <summary>Host: sends PRESS to the input delegates.</summary>
+	public void Press() { Send(POINTER_INFO.INPUT_EVENT.PRESS); }
+
+	/// <summary>Host: sends RELEASE and TAP to the input delegates, then invokes the method by name.</summary>
+	public void Release() {
+		Send(POINTER_INFO.INPUT_EVENT.RELEASE);
+		Send(POINTER_INFO.INPUT_EVENT.TAP);
 		if (scriptWithMethodToInvoke != null && !string.IsNullOrEmpty(methodToInvoke)) scriptWithMethodToInvoke.Invoke(methodToInvoke, 0);
+	}
+
+	void Send(POINTER_INFO.INPUT_EVENT evt) {
+		POINTER_INFO ptr = new POINTER_INFO { evt = evt, isTap = true };
+		if (inputDelegates != null) inputDelegates(ref ptr);
 	}
 }
 
