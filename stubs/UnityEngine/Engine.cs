@@ -253,7 +253,7 @@ namespace UnityEngine {
 			global::Prime31.FacebookAndroid.Clear();
 			global::GA.Clear();
 			global::GA_ExampleHighScore.Clear();
-			foreach (Type t in typeof(Engine).Assembly.GetTypes()) {
+			foreach (Type t in typeof(Engine).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
 					if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.Name != "Output" && !f.IsInitOnly) f.SetValue(null, null);
 				}
