@@ -48,6 +48,7 @@ public static class View {
 			AutoSpriteControlBase control = child.GetComponent<AutoSpriteControlBase>();
 			SpriteText text = child.GetComponent<SpriteText>();
 			if (control != null) {
+				if (Mathf.Abs(child.localPosition.z) >= 100) continue;
 				string summary = Summary(child);
 				UIStateToggleBtn toggle = control as UIStateToggleBtn;
 				seen[childPath] = seen.TryGetValue(childPath, out int n) ? n + 1 : 1;
