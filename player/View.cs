@@ -38,6 +38,11 @@ public static class View {
 			foreach (string line in Describe(panel.transform, "", new Dictionary<string, int>())) Engine.Print("  " + line);
 			if (panel.name == "Screen_InGame") Engine.Print(DrawBoard());
 		}
+		if (GameObject.Find("Floor") == null) return;
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().Where(t => t.name != "Main Camera")) {
+			Engine.Print(t.name + " at " + t.position + (t.renderer == null ? "" : ", " + t.renderer.material.color));
+		}
+		Engine.Print("Score: " + GA_ExampleHighScore.Score);
 	}
 
 	/// <summary>Buttons are shown by the path that taps them, with a number where the path repeats.</summary>

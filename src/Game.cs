@@ -41,7 +41,7 @@ public class Game : MonoBehaviour {
 	AudioSource successAudio;
 	AudioSource swishInAudio;
 	
-	bool showedReviewThisSession;
+	static bool showedReviewThisSession;
 	
 	
 	void Start () {
