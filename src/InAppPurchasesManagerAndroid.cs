@@ -215,9 +215,9 @@ public class InAppPurchasesManagerAndroid : MonoBehaviour
 		
 		Debug.Log("purchased product: " + purchase.productId);
 		
-		// Hint packs pass through consumption; onPurchaseSuceeded fires from
-		// consumePurchaseSucceededEvent.
-		if(purchase.productId.Contains("hintpack")) {
+		// Hint products pass through ConsumeProduct: hint packs fire onPurchaseSuceeded from
+		// consumePurchaseSucceededEvent, unlimited hints at once.
+		if(purchase.productId.Contains("hintpack") || purchase.productId.Contains("unlimitedhints")) {
 			ConsumeProduct(purchase);
 			return;
 		}

@@ -284,7 +284,7 @@ public class ServerData : MonoBehaviour {
 			Debug.Log(Time.time+"Getting settings file "+settingsURL+"       attempt : "+s);
 			}
 			
-			int serial = s++;
+			int serial = ++s;
 			
 			WWW www = new WWW(settingsURL);
 			yield return www;
