@@ -21,7 +21,7 @@ public class AutoSpriteControlBase : MonoBehaviour {
 	public Color color = Color.white;
 	[NonSerialized] EZInputDelegate inputDelegates;
 
-	public Color Color { get { return color; } set { color = value; } }
+	public Color Color { get { return color; } }
 
 	public void SetColor(Color c) { color = c; }
 
@@ -87,13 +87,9 @@ public class UISlider : MonoBehaviour {
 	public float Value;
 }
 
-public class UIProgressBar : MonoBehaviour {
-	public float Value;
-}
+public class UIProgressBar : MonoBehaviour { }
 
-public class UITextField : MonoBehaviour {
-	public string Text = "";
-}
+public class UITextField : MonoBehaviour { }
 
 public class EZScreenPlacement : MonoBehaviour {
 	public void PositionOnScreen() { }

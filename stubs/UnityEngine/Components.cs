@@ -16,7 +16,6 @@ namespace UnityEngine {
 	public class AudioSource : Behaviour {
 		public AudioClip clip;
 		public bool playOnAwake = true;
-		public float volume = 1;
 		public void Play() { }
 		public void PlayOneShot(AudioClip clip) { }
 	}
@@ -91,19 +90,19 @@ namespace UnityEngine {
 	public class Rigidbody : Component {
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
-		public float mass = 1;
 		[NonSerialized] Vector3 force, torque;
 
 		public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) {
 			switch (mode) {
-				case ForceMode.Force: force += f / mass; break;
+				case ForceMode.Force: force += f; break;
 				case ForceMode.Acceleration: force += f; break;
-				case ForceMode.Impulse: velocity += f / mass; break;
+				case ForceMode.Impulse: velocity += f; break;
 				case ForceMode.VelocityChange: velocity += f; break;
 			}
 		}
 
-		public void AddTorque(Vector3 t) { torque += t / mass; }
+		/// <summary>Every body has a mass of 1.</summary>
+		public void AddTorque(Vector3 t) { torque += t; }
 
 		internal void Integrate(float dt) {
 			velocity += force * dt;

@@ -75,7 +75,7 @@ namespace UnityEngine {
 		}
 
 		/// <summary>Calls a message method by name, private or declared on a base class; null when there is none.</summary>
-		public static object Call(object target, string method, object[] args = null) {
+		internal static object Call(object target, string method, object[] args = null) {
 			MethodInfo m = FindMethod(target.GetType(), method, args == null ? 0 : args.Length);
 			if (m == null) return null;
 			try {
@@ -107,10 +107,6 @@ namespace UnityEngine {
 			coroutines.Add(c);
 			c.Advance();
 			return c;
-		}
-
-		internal static void StopCoroutines(MonoBehaviour owner) {
-			foreach (Coroutine c in coroutines) if (c.owner == (object)owner) c.done = true;
 		}
 
 		internal static void Destroy(Object obj) {

@@ -35,8 +35,6 @@ namespace UnityEngine {
 
 		public static void Destroy(Object obj) { Engine.Destroy(obj); }
 
-		public static void Destroy(Object obj, float t) { Engine.Destroy(obj); }
-
 		public static void DontDestroyOnLoad(Object target) { }
 
 		public static Object Instantiate(Object original) { return Engine.Instantiate(original, null, null); }
@@ -135,7 +133,6 @@ namespace UnityEngine {
 		public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 	}
 
 	public class Transform : Component, IEnumerable {
@@ -167,17 +164,12 @@ namespace UnityEngine {
 			set { localPosition = parentTransform == null ? value : value - parentTransform.position; }
 		}
 
-		public Quaternion rotation { get { return localRotation; } set { localRotation = value; } }
-
 		public Vector3 lossyScale {
 			get {
 				Vector3 s = parentTransform == null ? Vector3.one : parentTransform.lossyScale;
 				return new Vector3(s.x * localScale.x, s.y * localScale.y, s.z * localScale.z);
 			}
 		}
-
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 
 		public Transform Find(string name) {
 			foreach (Transform child in children) if (child.name == name) return child;

@@ -14,8 +14,6 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
-
 		public void Invoke(string methodName, float time) {
 			if (time <= 0) Engine.Call(this, methodName);
 			else StartCoroutine(InvokeLater(methodName, time));
@@ -25,8 +23,6 @@ namespace UnityEngine {
 			yield return new WaitForSeconds(time);
 			Engine.Call(this, methodName);
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public static class Time {
@@ -41,7 +37,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum KeyCode { None, Escape, R, LeftArrow, RightArrow, UpArrow, DownArrow, Space, Return }
+	public enum KeyCode { Escape, R, LeftArrow, RightArrow, UpArrow, DownArrow }
 
 	public static class Input {
 		static HashSet<KeyCode> queued = new HashSet<KeyCode>();
@@ -168,7 +164,7 @@ namespace UnityEngine {
 		internal static void Clear() { assets.Clear(); }
 	}
 
-	public enum RuntimePlatform { OSXEditor, WindowsEditor, IPhonePlayer, Android, WP8Player }
+	public enum RuntimePlatform { Android }
 
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
