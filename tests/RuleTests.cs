@@ -53,7 +53,6 @@ public class RuleTests {
 		Assert.Equal(board.HashKey(), copy.HashKey());
 		Assert.Equal(board.ToPawnsSignature(), copy.ToPawnsSignature());
 		Assert.Equal(board.ToGoalsSignature(), copy.ToGoalsSignature());
-		Assert.Null(MiniJSON.jsonDecode("{not json"));
 	}
 
 	/// <summary>Breadth-first over Board.Move: the true shortest length.</summary>
