@@ -16,14 +16,6 @@ public class PlayTests {
 		}))));
 	}
 
-	/// <summary>A move that moves a pawn without solving the board.</summary>
-	static Board.Movement Wander(Board board) {
-		return new[] { Board.Movement.Left, Board.Movement.Right, Board.Movement.Up, Board.Movement.Down }.First(m => {
-			Board b = board.Clone();
-			return b.Move(m) && !b.IsSolved();
-		});
-	}
-
 	[Fact]
 	public void PlayingALevelToPerfectSavesItsStarsAndUnlocksTheNext() {
 		World.Launch();
@@ -106,7 +98,7 @@ public class PlayTests {
 	public void AHintWithTooFewMovesLeftOffersARestart() {
 		World.Launch();
 		Game game = World.Play(0, 5);
-		while (game.moves < game.GetMaxMovesForLevel()) World.Key(World.Arrow(Wander(game.board)));
+		while (game.moves < game.GetMaxMovesForLevel()) World.Key(World.Arrow(World.Wander(game.board)));
 		World.Tap("Screen_InGame/Button_Hints");
 		Assert.True(World.Shown("Popup_StateUnsolvable"));
 		Assert.Equal("Not enough moves left", World.Text("Popup_StateUnsolvable/Text_Body"));

@@ -87,11 +87,7 @@ public class RuleTests {
 
 	/// <summary>Plays extra moves that neither solve nor undo, then the solver's solution.</summary>
 	static int PlayWithDetour(Game game, int extra) {
-		Board.Movement[] all = { Board.Movement.Left, Board.Movement.Right, Board.Movement.Up, Board.Movement.Down };
-		for (int i = 0; i < extra; i++) {
-			Board.Movement m = all.First(mv => { Board b = game.board.Clone(); return b.Move(mv) && !b.IsSolved(); });
-			World.Key(World.Arrow(m));
-		}
+		for (int i = 0; i < extra; i++) World.Key(World.Arrow(World.Wander(game.board)));
 		World.Solve(game);
 		return game.moves;
 	}

@@ -80,6 +80,14 @@ public static class World {
 		Run(1);
 	}
 
+	/// <summary>A move that moves a pawn without solving the board.</summary>
+	public static Board.Movement Wander(Board board) {
+		return new[] { Board.Movement.Left, Board.Movement.Right, Board.Movement.Up, Board.Movement.Down }.First(m => {
+			Board b = board.Clone();
+			return b.Move(m) && !b.IsSolved();
+		});
+	}
+
 	public static KeyCode Arrow(Board.Movement m) {
 		return m == Board.Movement.Left ? KeyCode.LeftArrow : m == Board.Movement.Right ? KeyCode.RightArrow
 			: m == Board.Movement.Up ? KeyCode.UpArrow : KeyCode.DownArrow;
