@@ -134,17 +134,29 @@ public class PlayTests {
 		World.Tap("Popup_LevelEnd_02/Button_Next");
 		Assert.Equal(2, game.level);
 		Assert.Equal("Level 2", World.Text("Screen_InGame/Text_LevelAndNumber"));
+	}
 
-		game.pack.UnlockLevel(50);
-		World.Key(KeyCode.Escape);
-		World.Tap("Screen_Pack/Button_Back");
-		World.Tap("Screen_LevelPacks/Button_Back");
-		game = World.Play(0, 50);
-		World.Solve(game);
+	[Fact]
+	public void ThePacksThatOpenWithoutAPurchaseHoldAHundredLevels() {
+		World.Fresh();
+		PlayerPrefs.SetInt("MostProgressiveLevel", 1012);
+		Scenes.BuildFirstScene();
+		World.Run(4);
+		foreach (int[] packAndLevel in new[] { new[] { 0, 51 }, new[] { 1, 11 } }) {
+			Game game = World.Play(packAndLevel[0], packAndLevel[1]);
+			Assert.Equal(Expected(game.board), View.DrawBoard());
+			World.Solve(game);
+			Assert.True(game.board.IsSolved());
+			World.Key(KeyCode.Escape);
+			World.Tap("Screen_Pack/Button_Back");
+			World.Tap("Screen_LevelPacks/Button_Back");
+		}
+		World.Solve(World.Play(0, 100));
 		World.Tap("Popup_LevelEnd_02/Button_Next");
 		Assert.True(World.Shown("Popup_PackEnd"));
 		World.Tap("Popup_PackEnd/Button_ReplayPack");
 		Assert.True(World.Shown("Screen_Pack"));
+		World.NoExceptions();
 	}
 
 	[Fact]

@@ -141,7 +141,7 @@ public class RuleTests {
 		Assert.Equal(3, pack.GetStarsForLevel(3));
 		Assert.Equal(3, pack.GetCompletedLevels());
 		World.Tap("Screen_Main/Button_PlayNow");
-		Assert.Equal("3/50", GameObject.Find("Button_Pack_01(Clone)/Number_Levels").GetComponent<SpriteText>().Text);
+		Assert.Equal("3/100", GameObject.Find("Button_Pack_01(Clone)/Number_Levels").GetComponent<SpriteText>().Text);
 	}
 
 	[Fact]

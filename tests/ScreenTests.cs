@@ -69,7 +69,7 @@ public class ScreenTests {
 		Assert.Equal(12, names.Length);
 		Assert.Equal("01.Warm Up", names[0].Text);
 		Assert.Equal("12.Grand Finale", names[11].Text);
-		Assert.Equal("0/50", GameObject.Find("Button_Pack_01(Clone)/Number_Levels").GetComponent<SpriteText>().Text);
+		Assert.Equal("0/100", GameObject.Find("Button_Pack_01(Clone)/Number_Levels").GetComponent<SpriteText>().Text);
 		Assert.Equal("Colour Bundle", GameObject.Find("Button_Pack_Sale(Clone)/Text_PackName").GetComponent<SpriteText>().Text);
 		World.Tap("Button_Pack_01(Clone)/Button", 3);
 		Assert.True(World.Shown("Popup_TryPack_01"));

@@ -99,7 +99,8 @@ public class ServiceTests {
 		World.Solve(game);
 		World.Tap("Popup_LevelEnd_02/Button_Next");
 		Assert.Single(World.Log, l => l.StartsWith("[Device] Review: Show Some Love"));
-		World.Tap("Popup_PackEnd/Button_ReplayPack");
+		DeviceDialog.Cancel();
+		World.Key(KeyCode.Escape);
 		World.Tap("Group_2/Button_Level_025");
 		World.Solve(Game.anInstance);
 		World.Tap("Popup_LevelEnd_02/Button_Next");
