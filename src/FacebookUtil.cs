@@ -28,8 +28,8 @@ public static class FacebookUtil {
 			return;
 		}
 		
-		// Even when the file exists, nothing is posted and onPostPhotoFinished is never raised.
-		Debug.LogError("Couldn't get it to work");
+		FacebookManager.facebookComposerCompletedEvent += FBComposerFinished;
+		FacebookAndroid.showPostMessageDialogWithImage(text, pathToImage, link);
 	}
 	
 	static void FBComposerFinished(bool success) {

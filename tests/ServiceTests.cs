@@ -129,6 +129,28 @@ public class ServiceTests {
 	}
 
 	[Fact]
+	public void FacebookPostsTheBoardAsAPhotoWhenTheSettingsSaySo() {
+		World.Launch();
+		ServerData.instance.GetFBPostHT()["postMethod"] = "postPhoto";
+		string image = Path.Combine(Application.persistentDataPath, BoardRenderer.IMAGE_PATH);
+		File.Delete(image);
+		Game game = World.Play(0, 1);
+		World.Solve(game);
+		World.Tap("Popup_LevelEnd_02/Button_PostFb");
+		Assert.True(DeviceDialog.Answer("Ada Lovelace"));
+		World.Run(1);
+		Assert.True(File.Exists(image));
+		Assert.Contains(World.Log, l => l.StartsWith("[Device] Facebook post: I solved level 1 of pack 1 perfectly in 1 moves!") && l.Contains(image));
+		Assert.True(DeviceDialog.Cancel());
+		World.Run(1);
+		Assert.DoesNotContain("Design:Design:Post:Photo:01:001", GA.Events);
+		World.Tap("Popup_LevelEnd_02/Button_PostFb");
+		Assert.True(DeviceDialog.Answer("Post"));
+		World.Run(1);
+		Assert.Contains("Design:Design:Post:Photo:01:001", GA.Events);
+	}
+
+	[Fact]
 	public void APromoCodeIsCheckedAgainstTheServersCode() {
 		World.Launch();
 		PromoManager.GetInstance().GetPromoCode();

@@ -1,5 +1,5 @@
 // Stand-ins for the device plug-ins (Google billing, device dialogs, Chartboost ads, Facebook
-// sign-in): plain replacements, not rebuilt. Each prints what the device would show; dialogs wait
+// sign-in and posts): plain replacements, not rebuilt. Each prints what the device would show; dialogs wait
 // for the host's answer, and every event reaches the game on a later frame, as from the device.
 // Billing answers unpaid: only a test's own call to GoogleIAB.PayNextPurchase makes it pay.
 using System;
@@ -208,6 +208,7 @@ namespace Prime31 {
 		internal static void LoginFailed(P31Error e) { if (loginFailedEvent != null) loginFailedEvent(e); }
 		internal static void DialogCompleted(string url) { if (dialogCompletedWithUrlEvent != null) dialogCompletedWithUrlEvent(url); }
 		internal static void DialogFailed(P31Error e) { if (dialogFailedEvent != null) dialogFailedEvent(e); }
+		internal static void ComposerCompleted(bool success) { if (facebookComposerCompletedEvent != null) facebookComposerCompletedEvent(success); }
 	}
 
 	public static class FacebookAndroid {
@@ -232,6 +233,13 @@ namespace Prime31 {
 			DeviceDialog.Show("Facebook " + dialogType + ": " + post, null,
 				a => FacebookManager.DialogCompleted("fbconnect://success?post_id=" + (++posts)),
 				() => FacebookManager.DialogFailed(new P31Error("The dialog was cancelled")));
+		}
+
+		/// <summary>The post dialog with an image: the host answers to post it, or cancels.</summary>
+		public static void showPostMessageDialogWithImage(string message, string pathToImage, string link) {
+			DeviceDialog.Show("Facebook post: " + message + ", image=" + pathToImage + ", link=" + link, null,
+				a => FacebookManager.ComposerCompleted(true),
+				() => FacebookManager.ComposerCompleted(false));
 		}
 
 		internal static void Clear() { account = null; }
