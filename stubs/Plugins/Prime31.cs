@@ -1,6 +1,7 @@
 // Stand-ins for the device plug-ins (Google billing, device dialogs, Chartboost ads, Facebook
-// sign-in and posts): plain replacements, not rebuilt. Each prints what the device would show; dialogs wait
-// for the host's answer, and every event reaches the game on a later frame, as from the device.
+// sign-in and posts): plain replacements, not rebuilt. Each prints what the device would show;
+// dialogs wait for the host's answer, and every event reaches the game on a later frame, as from
+// the device.
 // Billing answers unpaid: only a test's own call to GoogleIAB.PayNextPurchase makes it pay.
 using System;
 using System.Collections.Generic;
