@@ -7,10 +7,11 @@ using UnityEngine;
 
 /// <summary>
 /// The start: builds the scenes, steps frames and takes one command a line from standard input.
-///   player [play]                      the game, from the splash screen
-///   player packmaker field=value ...   the PackMaker tool with its inspector fields
-///   player test | astartest            the debug components
-///   player gaexample                   the analytics example scene
+///   player [play [field=value ...]]       the game, from the splash screen, with the Loader's inspector fields
+///   player packmaker field=value ...      the PackMaker tool with its inspector fields
+///   player levelswitcher field=value ...  the LevelSwitcher tool likewise
+///   player test | astartest               the debug components
+///   player gaexample                      the analytics example scene
 /// </summary>
 public static class Program {
 	static Action afterFrame;
@@ -19,7 +20,7 @@ public static class Program {
 		string mode = args.Length > 0 ? args[0] : "play";
 		switch (mode) {
 			case "play":
-				Scenes.BuildFirstScene();
+				Set(Scenes.BuildFirstScene(), args.Skip(1));
 				Advance(4);
 				break;
 			case "packmaker":
@@ -27,6 +28,10 @@ public static class Program {
 				bool done = false;
 				Engine.Output += line => done |= line.StartsWith("Generated ");
 				while (!done && Engine.Exceptions.Count == 0) Engine.Step();
+				return Engine.Exceptions.Count;
+			case "levelswitcher":
+				Start<LevelSwitcher>(args.Skip(1));
+				do Engine.Step(); while (Engine.RunningCoroutines > 0);
 				return Engine.Exceptions.Count;
 			case "test":
 				Start<Test>(args.Skip(1));
@@ -41,7 +46,7 @@ public static class Program {
 				afterFrame = () => Scenes.Collide(ball);
 				break;
 			default:
-				Console.Error.WriteLine("usage: player [play | packmaker field=value ... | test | astartest | gaexample]");
+				Console.Error.WriteLine("usage: player [play [field=value ...] | packmaker field=value ... | levelswitcher field=value ... | test | astartest | gaexample]");
 				return 2;
 		}
 		string line;
@@ -57,18 +62,24 @@ public static class Program {
 	public static T Start<T>(IEnumerable<string> fields) where T : MonoBehaviour {
 		GameObject go = new GameObject(typeof(T).Name);
 		go.SetActive(false);
-		T component = go.AddComponent<T>();
+		T component = Set(go.AddComponent<T>(), fields);
+		go.SetActive(true);
+		return component;
+	}
+
+	/// <summary>Sets a component's inspector fields from "name=value"; an asset is given by its resource path.</summary>
+	public static T Set<T>(T component, IEnumerable<string> fields) where T : MonoBehaviour {
 		foreach (string field in fields) {
 			string[] pair = field.Split('=', 2);
 			FieldInfo f = typeof(T).GetField(pair[0]);
 			if (f == null || pair.Length < 2) throw new ArgumentException("no such field: " + field);
 			f.SetValue(component, Parse(f.FieldType, pair[1]));
 		}
-		go.SetActive(true);
 		return component;
 	}
 
 	static object Parse(Type type, string text) {
+		if (typeof(UnityEngine.Object).IsAssignableFrom(type)) return Resources.Load(text);
 		if (type.IsArray) return ToArray(type.GetElementType(), text.Split(',').Select(s => Parse(type.GetElementType(), s)).ToArray());
 		return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 	}
@@ -150,16 +161,11 @@ public static class Program {
 		Input.SetMouse(false, start + new Vector3(dx, dy, 0));
 	}
 
-	/// <summary>Taps the nth button whose path ends with the given one, if the panel it is on is shown.</summary>
+	/// <summary>Taps the nth button whose path ends with the given one, among the buttons that show prints, in its order.</summary>
 	public static bool Tap(string path, int n = 1) {
-		AutoSpriteControlBase button = View.Controls().Where(b => ("/" + View.PathOf(b.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault();
+		AutoSpriteControlBase button = View.ShownButtons().Where(b => ("/" + View.PathOf(b.transform)).EndsWith("/" + path)).Skip(n - 1).FirstOrDefault();
 		if (button == null) {
-			Engine.Print("No button " + path + (n > 1 ? " " + n : ""));
-			return false;
-		}
-		UIPanelBase panel = View.PanelOf(button.transform);
-		if (panel != null && !panel.IsShowing) {
-			Engine.Print(path + " is not on screen");
+			Engine.Print("No button " + path + (n > 1 ? " " + n : "") + " on screen");
 			return false;
 		}
 		button.Tap();

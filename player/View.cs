@@ -8,22 +8,8 @@ using UnityEngine;
 /// </summary>
 public static class View {
 
-	public static IEnumerable<AutoSpriteControlBase> Controls() {
-		return UnityEngine.Object.FindObjectsOfType(typeof(AutoSpriteControlBase)).Cast<AutoSpriteControlBase>()
-			.Where(b => b.gameObject.activeInHierarchy);
-	}
-
 	public static string PathOf(Transform t) {
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-	}
-
-	/// <summary>The nearest panel at or above the object, or null.</summary>
-	public static UIPanelBase PanelOf(Transform t) {
-		for (; t != null; t = t.parent) {
-			UIPanelBase panel = t.GetComponent<UIPanelBase>();
-			if (panel != null) return panel;
-		}
-		return null;
 	}
 
 	public static List<string> ShownPanels() {
@@ -35,7 +21,7 @@ public static class View {
 		foreach (UIPanelBase panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)).Cast<UIPanelBase>()) {
 			if (!panel.IsShowing || panel.transform.parent != null) continue;
 			Engine.Print("== " + panel.name);
-			foreach (string line in Describe(panel.transform, "", new Dictionary<string, int>())) Engine.Print("  " + line);
+			foreach (string line in Describe(panel.transform, "", new Dictionary<string, int>(), new List<AutoSpriteControlBase>())) Engine.Print("  " + line);
 			if (panel.name == "Screen_InGame") Engine.Print(DrawBoard());
 		}
 		if (GameObject.Find("Floor") == null) return;
@@ -45,8 +31,17 @@ public static class View {
 		Engine.Print("Score: " + GA_ExampleHighScore.Score);
 	}
 
-	/// <summary>Buttons are shown by the path that taps them, with a number where the path repeats.</summary>
-	static List<string> Describe(Transform t, string path, Dictionary<string, int> seen) {
+	/// <summary>The buttons of the panels on screen, in the order that show prints them.</summary>
+	public static List<AutoSpriteControlBase> ShownButtons() {
+		List<AutoSpriteControlBase> buttons = new List<AutoSpriteControlBase>();
+		foreach (UIPanelBase panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)).Cast<UIPanelBase>()) {
+			if (panel.IsShowing && panel.transform.parent == null) Describe(panel.transform, "", new Dictionary<string, int>(), buttons);
+		}
+		return buttons;
+	}
+
+	/// <summary>Buttons are shown by the path that taps them, with a number where the path repeats; they are added to buttons in that order.</summary>
+	static List<string> Describe(Transform t, string path, Dictionary<string, int> seen, List<AutoSpriteControlBase> buttons) {
 		List<string> lines = new List<string>();
 		foreach (Transform child in t) {
 			string childPath = path + child.name;
@@ -54,6 +49,7 @@ public static class View {
 			SpriteText text = child.GetComponent<SpriteText>();
 			if (control != null) {
 				if (Mathf.Abs(child.localPosition.z) >= 100) continue;
+				buttons.Add(control);
 				string summary = Summary(child);
 				UIStateToggleBtn toggle = control as UIStateToggleBtn;
 				seen[childPath] = seen.TryGetValue(childPath, out int n) ? n + 1 : 1;
@@ -61,13 +57,13 @@ public static class View {
 			} else if (text != null) {
 				if (!text.hidden && text.Text.Length > 0) lines.Add(child.name + ": " + text.Text);
 			} else if (child.GetComponent<UIListItemContainer>() != null) {
-				lines.Add("- " + string.Join("; ", Describe(child, child.name + "/", seen)));
+				lines.Add("- " + string.Join("; ", Describe(child, child.name + "/", seen, buttons)));
 			} else if (child.name == "Stars") {
 				lines.Add("Stars: " + StarsOf(child));
 			} else if (child.name == "Lock") {
 				if (Visible(child.GetComponent<PackedSprite>())) lines.Add("(locked)");
 			} else {
-				lines.AddRange(Describe(child, childPath + "/", seen));
+				lines.AddRange(Describe(child, childPath + "/", seen, buttons));
 			}
 		}
 		return lines;

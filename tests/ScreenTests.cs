@@ -21,10 +21,11 @@ public class ScreenTests {
 	[Fact]
 	public void StartWithLevelOpensTheFirstLevelOfThePack() {
 		World.Fresh();
-		Scenes.BuildFirstScene().startWithLevel = true;
+		Program.Set(Scenes.BuildFirstScene(), new[] { "startWithLevel=true", "level=2" });
 		World.Run(5);
 		Assert.True(World.Shown("Screen_InGame"));
 		Assert.Equal("Level 1", World.Text("Screen_InGame/Text_LevelAndNumber"));
+		Assert.Same(PackManager.GetInstance().levelPacks[2], Game.anInstance.pack);
 	}
 
 	[Fact]
@@ -171,8 +172,13 @@ public class ScreenTests {
 		Assert.Equal(new[] { "10 Hints", "40 Hints", "100 Hints", "Unlimited Hints" }, hints);
 		Assert.Equal("$0.99", GameObject.Find("Button_HintsPack_01(Clone)/Number_Price").GetComponent<SpriteText>().Text);
 		Assert.NotNull(GameObject.Find("Button_Pack_Sale(Clone)"));
-		World.Tap("Button_HintsPack_01(Clone)/Button_HintsPack_01", 2);
+		World.Tap("Screen_Store/Button_Back");
+		World.Tap("Screen_Main/Button_PlayNow");
+		World.Tap("Screen_LevelPacks/Button_GetMoreLevels");
+		World.Tap("Button_HintsPack_01", 2);
 		Assert.Contains("[Billing] hintpack2: not paid", World.Log);
+		World.Tap("Button_Pack_Sale(Clone)/Button");
+		Assert.Contains("[Billing] sale.colours: not paid", World.Log);
 	}
 
 	[Fact]

@@ -26,6 +26,9 @@ namespace UnityEngine {
 
 		public static void Print(string line) { Output(line); }
 
+		/// <summary>The coroutines that have not ended.</summary>
+		public static int RunningCoroutines { get { return coroutines.Count(c => !c.done); } }
+
 		/// <summary>Runs the action at the start of the next frame, as events from the device arrive.</summary>
 		public static void Later(Action action) { later.Add(action); }
 
