@@ -229,10 +229,9 @@ public class PlayTests {
 	public void LevelSwitcherSwapsTwoLevelsOrReplacesOneWithABoardOfTheAskedMoves() {
 		ArrayList pack = (ArrayList)MiniJSON.jsonDecode(((TextAsset)Resources.Load("LevelPacks/pack0.unity")).text);
 		ArrayList swapped = Switched("switchLevel=2", "withLevel=5");
-		Assert.Equal(MiniJSON.jsonEncode(pack[4]), MiniJSON.jsonEncode(swapped[1]));
-		Assert.Equal(MiniJSON.jsonEncode(pack[1]), MiniJSON.jsonEncode(swapped[4]));
-		Board board = new Board();
-		board.LoadHT((Hashtable)Switched("switchLevel=3", "moves=5")[2]);
+		Assert.Equal(Loaded(pack[4]).HashKey(), Loaded(swapped[1]).HashKey());
+		Assert.Equal(Loaded(pack[1]).HashKey(), Loaded(swapped[4]).HashKey());
+		Board board = Loaded(Switched("switchLevel=3", "moves=5")[2]);
 		AStarSolver solver = new GameObject("s").AddComponent<AStarSolver>();
 		solver.Solve(board);
 		Assert.Equal(5, solver.solution.Count);
@@ -243,6 +242,12 @@ public class PlayTests {
 		Program.Start<LevelSwitcher>(fields.Append("originalPack=LevelPacks/pack0.unity"));
 		for (int i = 0; i < 600 && !World.Log.Any(l => l.StartsWith("[{")); i++) World.Run(0.1f);
 		return (ArrayList)MiniJSON.jsonDecode(World.Log.Single(l => l.StartsWith("[{")));
+	}
+
+	static Board Loaded(object level) {
+		Board board = new Board();
+		board.LoadHT((Hashtable)level);
+		return board;
 	}
 
 	[Fact]
