@@ -12,14 +12,18 @@ public static class View {
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	public static List<string> ShownPanels() {
+	/// <summary>The top panels that are shown.</summary>
+	static List<UIPanelBase> RootPanels() {
 		return UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)).Cast<UIPanelBase>()
-			.Where(p => p.IsShowing && p.transform.parent == null).Select(p => p.name).ToList();
+			.Where(p => p.IsShowing && p.transform.parent == null).ToList();
+	}
+
+	public static List<string> ShownPanels() {
+		return RootPanels().Select(p => p.name).ToList();
 	}
 
 	public static void Show() {
-		foreach (UIPanelBase panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)).Cast<UIPanelBase>()) {
-			if (!panel.IsShowing || panel.transform.parent != null) continue;
+		foreach (UIPanelBase panel in RootPanels()) {
 			Engine.Print("== " + panel.name);
 			foreach (string line in Describe(panel.transform, "", new Dictionary<string, int>(), new List<AutoSpriteControlBase>())) Engine.Print("  " + line);
 			if (panel.name == "Screen_InGame") Engine.Print(DrawBoard());
@@ -34,9 +38,7 @@ public static class View {
 	/// <summary>The buttons of the panels on screen, in the order that show prints them.</summary>
 	public static List<AutoSpriteControlBase> ShownButtons() {
 		List<AutoSpriteControlBase> buttons = new List<AutoSpriteControlBase>();
-		foreach (UIPanelBase panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)).Cast<UIPanelBase>()) {
-			if (panel.IsShowing && panel.transform.parent == null) Describe(panel.transform, "", new Dictionary<string, int>(), buttons);
-		}
+		foreach (UIPanelBase panel in RootPanels()) Describe(panel.transform, "", new Dictionary<string, int>(), buttons);
 		return buttons;
 	}
 
