@@ -266,7 +266,6 @@ public class Board {
     public void GeneratePawnsAtInitialPosition() {
         pawns = new Pawn[numberOfPawns];
         pawnsCreated = 0;
-        // Cases 1 and 2 scan in the same order, so that order is picked twice as often.
         int startCorner = Random.Range(0, 8);
         switch(startCorner) {
             case 0:
@@ -302,8 +301,8 @@ public class Board {
                 }
                 break;
             case 2:
-                for(int i = height-1;i>=0;i--) {
-                    for(int j = 0;j<width;j++) {
+                for(int i = 0;i<height;i++) {
+                    for(int j = width-1;j>=0;j--) {
                         Pawn pawn = CreatePawn( j, i );
                         if(pawn == null) {
                             continue;

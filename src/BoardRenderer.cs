@@ -253,6 +253,8 @@ public class BoardRenderer : MonoBehaviour {
 		scaled.Apply ();
 
 		byte[] imBytes = scaled.EncodeToPNG ();
+		Destroy (im);
+		Destroy (scaled);
 
 		// Written under persistentDataPath, replacing any earlier file with the same name.
 		string path = Application.persistentDataPath + "/" + name;

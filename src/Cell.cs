@@ -264,7 +264,7 @@ public class Cell {
             }
         }
 
-        return false;
+        return currentPawn == null;
     }
 
     /// <summary>

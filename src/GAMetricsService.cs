@@ -49,9 +49,10 @@ public class GAMetricsService : MetricsServiceBase {
 	}
 	
 	private void SendNewUserEvent() {
-		// NewUser is sent once per install, because the PlayerPrefs flag persists across sessions.
-		// Any gender other than exactly "male" or "female" is sent as Unknown.
-		if (PlayerPrefs.HasKey ("SendNewUserEvent")) return;
+		// NewUser is sent once per install, because the PlayerPrefs flag persists across sessions;
+		// without a User it waits for a later session start. Any gender other than exactly "male"
+		// or "female" is sent as Unknown.
+		if (PlayerPrefs.HasKey ("SendNewUserEvent") || User.me == null) return;
 		
 		SetData ();
 		GA_User.Gender gender = GA_User.Gender.Unknown;

@@ -182,7 +182,7 @@ public class Game : MonoBehaviour {
 		restarts = 0;
 		
 		// Only the first three levels of the first pack show the tutorial.
-		if ( pack.order == 0 && level < 3 ) {
+		if ( pack != null && pack.order == 0 && level < 3 ) {
 			Tutorializer.GetInstance().Show(this);
 		}
 		
@@ -190,8 +190,10 @@ public class Game : MonoBehaviour {
 			onNewBoard(level);
 		}
 		
-		User.me.SetLevel(pack, level);
-		MetricsManager.GetInstance().NotifyLevelStart(pack, level);
+		if (pack != null) {
+			User.me.SetLevel(pack, level);
+			MetricsManager.GetInstance().NotifyLevelStart(pack, level);
+		}
 	}
 	
 	void OnNewBoardTransitionEnd () {

@@ -62,6 +62,7 @@ public class InGameScreen : Menu{
 	//we show the screen with a specific pack and level
 	public void Show(LevelPack pack, int level){
 		this.pack = pack;
+		this.levelJson = null;
 		this.level = level;
 		this.CreateGame();
 		
@@ -145,6 +146,7 @@ public class InGameScreen : Menu{
 
 	//shows the screen with a specific combination of pawns and blocks, or strings to build the board
 	public void Show(string levelJson){
+		this.pack = null;
 		this.levelJson = levelJson;
 		this.CreateGame();
 		Show ();
@@ -187,7 +189,7 @@ public class InGameScreen : Menu{
 			game.numberOfPawns = pack.numberOfPawns;
 			// The block count is random within the pack's range, so the same level can come up
 			// with a different block count.
-			game.numberOfBlocks = Random.Range(pack.numberOfBlocksMin,pack.numberOfBlocksMax);
+			game.numberOfBlocks = Random.Range(pack.numberOfBlocksMin,pack.numberOfBlocksMax + 1);
 			game.numberOfColors = pack.numberOfColors;
 			
 			game.pack = pack;

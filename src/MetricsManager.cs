@@ -86,10 +86,9 @@ public class MetricsManager : MonoBehaviour {
 
 
 		if (ServerData.debugLog) Debug.Log ("Metrics : SessionStart");
+		long id = GetSessionId();
 		foreach (MetricsServiceBase service in metricsServices) {
-			// GetSessionId is evaluated once per service, so each service receives a freshly
-			// computed id.
-			service.NotifySessionStart(GetSessionId());
+			service.NotifySessionStart(id);
 		}
 	}
 

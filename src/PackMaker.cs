@@ -109,7 +109,7 @@ public class PackMaker : MonoBehaviour {
 		while (iter-- > 0) {
 			Board board = new Board(levelPack.width, levelPack.height, levelPack.numberOfPawns,
 			                        levelPack.numberOfColors,                        
-			                        Random.Range( levelPack.numberOfBlocksMin, levelPack.numberOfBlocksMax ));
+			                        Random.Range( levelPack.numberOfBlocksMin, levelPack.numberOfBlocksMax + 1 ));
 			
 			board.SetupNewRandom();
 			

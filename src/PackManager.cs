@@ -17,7 +17,7 @@ public class PackManager : MonoBehaviour {
 	
 	
 
-	public PackManager(){
+	void Awake(){
 		LoadPacks();
 	}
 	

@@ -150,7 +150,7 @@ public class PawnRenderer : MonoBehaviour {
 		Vector3 startPos = trans.localPosition;
 		while (true) {
 			if (ser != serial) {
-				break;
+				yield break;
 			}
 			float t = (Time.time - startTime) / moveLinearDuration;
 			trans.localPosition = Vector3.Lerp (startPos, goalPos, t);

@@ -86,6 +86,8 @@ public class RateUsManager : MonoBehaviour {
 		if(ServerData.debugLog) Debug.Log("Rate Us?");
 		
 		EtceteraAndroid.askForReview( 2, 2, 12, "Show Some Love", "Love the game? Support it by rating us on the store", false );
+		showedAskForReview = true;
+		lastTimeAskedForReview = DateTime.Now;
 		
 	}
 }

@@ -26,6 +26,10 @@ public class SalePackItem : MonoBehaviour {
         this.UpdateValues();
     }
 
+    private void OnDestroy() {
+        ServerData.onReceiveSettings -= new System.Action(this.UpdateValues);
+    }
+
     private void Click() {
         if (this.onClick != null) {
             this.onClick(this.pack);

@@ -57,7 +57,7 @@ public class OpenSet {
 		if (head == null) {
 			head = item;
 		}
-		else if(head.nextSetElement == null && item.minTotalMoves <= head.minTotalMoves) {
+		else if(item.minTotalMoves <= head.minTotalMoves) {
 			item.nextSetElement = head;
 			head = item;
 		}

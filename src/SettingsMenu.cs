@@ -43,6 +43,10 @@ public class SettingsMenu : Menu {
         LoginManager.onReceviedUserData += new System.Action(this.OnReceivedUserData);
     }
 
+    private void OnDestroy() {
+        LoginManager.onReceviedUserData -= new System.Action(this.OnReceivedUserData);
+    }
+
     public override void Show() {
         this.UpdatePromoButton();
         this.UpdateColorBlindToggle();
@@ -117,8 +121,7 @@ public class SettingsMenu : Menu {
             return;
         }
         this.mapper.toggleButtons["Toggle_AudioMood"].SetState((ServerData.audioMood == "MAJOR") ? 0 : 1);
-        // MAJOR loads the minor clip and MINOR loads the major one, as the code stands.
-        this.clip = (AudioClip)((ServerData.audioMood == "MAJOR") ? UnityEngine.Resources.Load("Audio/SFX/Minor/Success Min") : UnityEngine.Resources.Load("Audio/SFX/Major/Success C Maj"));
+        this.clip = (AudioClip)((ServerData.audioMood == "MAJOR") ? UnityEngine.Resources.Load("Audio/SFX/Major/Success C Maj") : UnityEngine.Resources.Load("Audio/SFX/Minor/Success Min"));
     }
 
     private void Button_LikeUsClick() {

@@ -27,6 +27,7 @@ public class Tutorial : Menu
 	/// </summary>
 	public override void Show ()
 	{
+		InGameScreen.onBack -= Hide;
 		InGameScreen.onBack += Hide;
 		base.Show ();
 		isShowing = true;

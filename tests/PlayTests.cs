@@ -51,10 +51,13 @@ public class PlayTests {
 		World.Launch();
 		Game game = World.Play(0, 3);
 		string start = game.board.ToPawnsSignature();
+		Assert.True(game.board.InInitialState());
 		World.Key(KeyCode.LeftArrow);
-		World.Key(KeyCode.UpArrow);
+		World.Key(World.Arrow(World.Wander(game.board)));
+		Assert.False(game.board.InInitialState());
 		World.Key(KeyCode.R);
 		Assert.Equal(start, game.board.ToPawnsSignature());
+		Assert.True(game.board.InInitialState());
 		Assert.Equal(0, game.moves);
 		Assert.Equal("moves 0/" + game.GetMaxMovesForLevel(), World.Text("Screen_InGame/Text_Current"));
 		for (int i = 0; i < 3; i++) World.Tap("Screen_InGame/Button_Refresh");

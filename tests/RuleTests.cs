@@ -83,6 +83,9 @@ public class RuleTests {
 				Assert.Equal(Shortest(board), solver.solution.Count);
 			}
 		}
+		OpenSet open = new OpenSet();
+		foreach (int priority in new[] { 5, 6, 3 }) open.Add(new SearchNode(priority, null, Board.Movement.Left, priority, 0, null));
+		Assert.Equal(new[] { 3, 5, 6 }, new[] { open.ExtractFirst(), open.ExtractFirst(), open.ExtractFirst() }.Select(n => n.minTotalMoves));
 	}
 
 	/// <summary>Plays extra moves that neither solve nor undo, then the solver's solution.</summary>

@@ -29,6 +29,36 @@ public class ScreenTests {
 	}
 
 	[Fact]
+	public void StartWithABoardAsJsonShowsItWithoutAPack() {
+		World.Fresh();
+		Board board = new Board(4, 4, 2, 1, 1);
+		Assert.True(board.SetupNewRandom());
+		string json = MiniJSON.jsonEncode(board.ToHashtable());
+		Program.Set(Scenes.BuildFirstScene(), new[] { "startWithLevel=true", "leveJson=" + json });
+		World.Run(5);
+		Assert.True(World.Shown("Screen_InGame"));
+		Assert.Null(Game.anInstance.pack);
+		Assert.Equal(board.HashKey(), Game.anInstance.board.HashKey());
+		World.NoExceptions();
+
+		// A pack level after the board, and the board again after the pack level.
+		LevelPack pack = PackManager.GetInstance().levelPacks[0];
+		Board level = new Board();
+		level.LoadHT(pack.GetLevel(3));
+		InGameScreen.GetInstance().Hide();
+		World.Run(1);
+		InGameScreen.GetInstance().Show(pack, 3);
+		World.Run(2);
+		Assert.Equal(level.HashKey(), Game.anInstance.board.HashKey());
+		InGameScreen.GetInstance().Hide();
+		World.Run(1);
+		InGameScreen.GetInstance().Show(json);
+		World.Run(2);
+		Assert.Equal(board.HashKey(), Game.anInstance.board.HashKey());
+		Assert.Null(Game.anInstance.pack);
+	}
+
+	[Fact]
 	public void TheMainMenuLeadsToEachScreen() {
 		World.Launch();
 		World.Tap("Screen_Main/Sphere_Blue");

@@ -203,6 +203,17 @@ public class ServiceTests {
 		long id = (long)typeof(MetricsManager).GetField("sessionId", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(metrics);
 		byte[] crc = System.IO.Hashing.Crc32.Hash(Encoding.UTF8.GetBytes(metrics.device.udid));
 		Assert.Equal(crc, BitConverter.GetBytes(id).Take(4).ToArray());
+
+		// A session that starts before the user is loaded sends NewUser at the next start.
+		User user = User.me;
+		User.me = null;
+		PlayerPrefs.DeleteKey("SendNewUserEvent");
+		GA.Events.Clear();
+		metrics.NotifySessionStart();
+		Assert.Empty(GA.Events);
+		User.me = user;
+		metrics.NotifySessionStart();
+		Assert.Equal(new[] { "User:Unknown" }, GA.Events);
 	}
 
 	[Fact]

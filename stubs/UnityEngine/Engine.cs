@@ -22,6 +22,7 @@ namespace UnityEngine {
 		static List<Object> pendingDestroy = new List<Object>();
 		static List<Action> later = new List<Action>();
 		static int suspendWake;
+		static int constructing;
 		static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
 		public static void Print(string line) { Output(line); }
@@ -49,9 +50,10 @@ namespace UnityEngine {
 		}
 
 		internal static Component AddComponent(GameObject go, Type type, bool wake) {
-			Component c = (Component)Activator.CreateInstance(type, true);
+			constructing++;
+			Component c;
+			try { c = (Component)Activator.CreateInstance(type, true); } finally { constructing--; }
 			Attach(go, c);
-			foreach (Coroutine routine in coroutines) if (routine.owner == c) routine.ownerSet = true;
 			if (wake && suspendWake == 0 && InScene(go) && go.activeInHierarchy) Wake(c);
 			return c;
 		}
@@ -100,13 +102,19 @@ namespace UnityEngine {
 			return found;
 		}
 
+		/// <summary>As in the engine, a component's constructor may not load resources or start coroutines.</summary>
+		internal static void NotInConstructor(string what) {
+			if (constructing > 0) throw new InvalidOperationException(what + " is not allowed to be called from a MonoBehaviour constructor");
+		}
+
 		internal static void Report(Exception e) {
 			Exceptions.Add(e);
 			Print("Exception: " + e);
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine) {
-			Coroutine c = new Coroutine { owner = owner, routine = routine, ownerSet = owner.gameObject != null };
+			NotInConstructor("StartCoroutine");
+			Coroutine c = new Coroutine { owner = owner, routine = routine };
 			coroutines.Add(c);
 			c.Advance();
 			return c;
@@ -271,7 +279,6 @@ namespace UnityEngine {
 
 	public sealed class Coroutine : YieldInstruction {
 		internal MonoBehaviour owner;
-		internal bool ownerSet;
 		internal IEnumerator routine;
 		internal bool done;
 		object waitFor;
@@ -280,7 +287,6 @@ namespace UnityEngine {
 		int frame;
 
 		internal bool Alive() {
-			if (!ownerSet) return true;
 			return owner.owner != null && !owner.destroyed && owner.gameObject.activeInHierarchy;
 		}
 

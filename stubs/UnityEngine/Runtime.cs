@@ -147,6 +147,7 @@ namespace UnityEngine {
 
 		/// <summary>A registered prefab, or a text file of the Resources folder as a TextAsset; null for what is not there.</summary>
 		public static Object Load(string path) {
+			Engine.NotInConstructor("Load");
 			if (assets.TryGetValue(path, out Object asset)) return asset;
 			foreach (string extension in new[] { ".txt", ".json", ".bytes" }) {
 				string file = Path.Combine(Folder, path + extension);
