@@ -54,7 +54,7 @@ public class AStarSolver : Solver
 		long serial = solverBoard.Serial();
 		// The start node gets priority 1, so it is extracted first and never ends the search, even
 		// if the bound would be 0.
-		SearchNode hs = new SearchNode(serial, (IntArray)pawnSignature, Board.Movement.Start, 1, 0, null);
+		SearchNode hs = new SearchNode(serial, pawnSignature, Board.Movement.Start, 1, 0, null);
 		
 		Dictionary<long, SearchNode> visited = new Dictionary<long, SearchNode>();
 		openList = new OpenSet();
@@ -85,7 +85,7 @@ public class AStarSolver : Solver
 				totalNodes++;
 				lastClone = null;
 				if(cloned) {
-					solverBoard.LoadPawnSignature( (sbyte[]) cur.pawnSignature );
+					solverBoard.LoadPawnSignature( cur.pawnSignature );
 				}
 				Board.Movement move = (Board.Movement)i;
 				
@@ -100,7 +100,7 @@ public class AStarSolver : Solver
 				}
 				
 				pawnSignature = solverBoard.ToPawnsSignature();
-				lastClone = new SearchNode( nodeSerial, (IntArray) pawnSignature, move, moves + solverBoard.GetMinMovesToSolution(), moves, cur);
+				lastClone = new SearchNode( nodeSerial, pawnSignature, move, moves + solverBoard.GetMinMovesToSolution(), moves, cur);
 				openList.Add(lastClone);
 				
 			}

@@ -26,8 +26,7 @@ public class AlertPopup : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        AlertPopup popup = go.AddComponent<AlertPopup>();
-        return popup;
+        return go.AddComponent<AlertPopup>();
     }
     private void Setup() {
         buttonPositions = new Vector3[3];

@@ -251,9 +251,7 @@ public class Board {
     }
 
     public Movement RandomMovement() {
-        int movementInt = Random.Range(0, 4);
-        Movement movement = (Movement)(movementInt);
-        return movement;
+        return (Movement)Random.Range(0, 4);
     }
 
     #region Setup Pawns

@@ -178,7 +178,7 @@ public class Game : MonoBehaviour {
 		solver.Solve(board);
 		// The shortest solution length is the par that stars and the move limit are measured
 		// against.
-		minMovesForLevel = (solver as AStarSolver).solution.Count;
+		minMovesForLevel = solver.solution.Count;
 		restarts = 0;
 		
 		// Only the first three levels of the first pack show the tutorial.

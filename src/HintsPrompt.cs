@@ -21,8 +21,7 @@ public class HintsPrompt : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        HintsPrompt popup = go.AddComponent<HintsPrompt>();	
-        return popup;
+        return go.AddComponent<HintsPrompt>();
     }
 	
 	/// <summary>

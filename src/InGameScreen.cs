@@ -55,8 +55,7 @@ public class InGameScreen : Menu{
 			Debug.LogError("menu not found!");
 			return null;
 		}
-		InGameScreen mb = go.AddComponent<InGameScreen>() as InGameScreen;
-		return mb;
+		return go.AddComponent<InGameScreen>();
 	}
 	
 	//we show the screen with a specific pack and level
@@ -206,8 +205,8 @@ public class InGameScreen : Menu{
 		
 		
 		// Control components are added on every call, including when the game object is reused.
-		BoardKeyboardControls keyboardControls = gameGO.AddComponent<BoardKeyboardControls>() as BoardKeyboardControls;
-		BoardTouchControls touchControls = gameGO.AddComponent<BoardTouchControls>() as BoardTouchControls;
+		BoardKeyboardControls keyboardControls = gameGO.AddComponent<BoardKeyboardControls>();
+		BoardTouchControls touchControls = gameGO.AddComponent<BoardTouchControls>();
 		
 		keyboardControls.game = game;
 		touchControls.game = game;

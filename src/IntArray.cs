@@ -4,10 +4,8 @@
 /// </summary>
 public struct IntArray
 {
-	// Fields
 	private sbyte[] value;
 
-	// Constructors
 	private IntArray (sbyte[] value)
 	{
 		this.value = value;

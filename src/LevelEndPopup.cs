@@ -65,8 +65,7 @@ public class LevelEndPopup : MonoBehaviour {
 			Debug.LogError("menu not found!");
 			return null;
 		}
-		LevelEndPopup mb = go.AddComponent<LevelEndPopup>() as LevelEndPopup;
-		return mb;
+		return go.AddComponent<LevelEndPopup>();
 	}
 
 	//handlers for signal events

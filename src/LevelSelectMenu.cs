@@ -39,7 +39,7 @@ public class LevelSelectMenu : Menu {
 			Debug.LogError("menu not found!");
 			return null;
 		}
-		LevelSelectMenu mb = go.AddComponent<LevelSelectMenu>() as LevelSelectMenu;
+		LevelSelectMenu mb = go.AddComponent<LevelSelectMenu>();
 		mb.FillLevelList();
 		return mb;
 	}

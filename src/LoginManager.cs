@@ -89,8 +89,7 @@ public class LoginManager : MonoBehaviour {
 	public bool IsLoggedIn() {
 		// loggedInTest lets the editor simulate a session, because the Android plugin has no
 		// session there.
-		bool loggedIn = FacebookAndroid.isSessionValid() || Application.isEditor && loggedInTest;
-		return loggedIn;
+		return FacebookAndroid.isSessionValid() || Application.isEditor && loggedInTest;
 	}
 	
 	void FBLogin()
@@ -122,8 +121,8 @@ public class LoginManager : MonoBehaviour {
 	}
 	
 	void OnLogIn() {
-		if ( PlayerPrefs.HasKey("AttemptedLogin") ) {
-			PlayerPrefs.DeleteKey("AttemptedLogin");
+		if ( PlayerPrefs.HasKey(ATTEMPTED_LOGIN) ) {
+			PlayerPrefs.DeleteKey(ATTEMPTED_LOGIN);
 		}
 		
 		if(ServerData.debugLog) Debug.Log("On Log In");

@@ -24,8 +24,7 @@ public class MainMenu : Menu {
 			Debug.LogError("menu not found! " + name);
 			return null;
 		}
-		MainMenu mb = go.AddComponent<MainMenu>() as MainMenu;
-		return mb;
+		return go.AddComponent<MainMenu>();
 	}
 
 	#region handlers for the buttons

@@ -18,8 +18,7 @@ public class NextLevelLockedMenu : Menu {
 			Debug.LogError("menu not found!");
 			return null;
 		}
-		NextLevelLockedMenu mb = go.AddComponent<NextLevelLockedMenu>() as NextLevelLockedMenu;
-		return mb;
+		return go.AddComponent<NextLevelLockedMenu>();
 	}
 
 	//register to the close of the game screen, to hide this one also

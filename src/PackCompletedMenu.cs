@@ -27,19 +27,18 @@ public class PackCompletedMenu : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        PackCompletedMenu packCompletedMenu = gameObject.AddComponent<PackCompletedMenu>();
-        return packCompletedMenu;
+        return gameObject.AddComponent<PackCompletedMenu>();
     }
 
     public override void Show() {
         // Hide is subscribed here and removed in Hide, so the back button closes this popup only
         // while it is open. A Show without a matching Hide would leave the subscription behind.
-        InGameScreen.onBack += new Action(Hide);
+        InGameScreen.onBack += Hide;
         base.Show();
     }
 
     public override void Hide() {
-        InGameScreen.onBack -= new Action(Hide);
+        InGameScreen.onBack -= Hide;
         base.Hide();
     }
 

@@ -36,8 +36,8 @@ public class PackSelectMenu : Menu {
 
     private void Start() {
         this.purchaser = Purchaser.GetInstance();
-        this.purchaser.onPurchaseSuceeded += new System.Action<DorberiaProduct>(this.OnPurchasePack);
-        this.purchaser.onPurchaseFailed += new System.Action(this.OnPurchaseFailed);
+        this.purchaser.onPurchaseSuceeded += this.OnPurchasePack;
+        this.purchaser.onPurchaseFailed += this.OnPurchaseFailed;
     }
 
     /// <summary>
@@ -115,7 +115,7 @@ public class PackSelectMenu : Menu {
             GameObject go = listObject.gameObject;
             var levelPackItem = go.AddComponent<LevelPackItem>();
             levelPackItem.LoadPack(levelPack);
-            levelPackItem.onClick += new System.Action<LevelPack>(this.OnLoadPack);
+            levelPackItem.onClick += this.OnLoadPack;
             this.levelPackItems.Add(levelPackItem);
         }
         // Waits for server data for at most about 3 seconds, checking every 0.1 s. With no
@@ -150,7 +150,7 @@ public class PackSelectMenu : Menu {
                 var salePackItem = go.AddComponent<SalePackItem>();
                 salePackItem.LoadPack(salePack);
                 salePackItem.listObject = listObject;
-                salePackItem.onClick += new System.Action<System.Collections.Hashtable>(this.OnBuySaleClick);
+                salePackItem.onClick += this.OnBuySaleClick;
                 this.salePackItems.Add(salePackItem);
             }
         }
@@ -185,11 +185,11 @@ public class PackSelectMenu : Menu {
             // These handlers are added on each locked-pack tap and removed by every TryOrBuy
             // outcome through DismissTryBuyDelegates. If the popup closed by another path,
             // handlers would pile up and fire more than once.
-            TryOrBuyMenu.GetInstance().onBuy += new System.Action<LevelPack>(this.OnBuyPackClick);
-            TryOrBuyMenu.GetInstance().onTry += new System.Action<LevelPack>(this.OnTryPackClick);
-            TryOrBuyMenu.GetInstance().onDismiss += new System.Action(this.OnDismissPackClick);
+            TryOrBuyMenu.GetInstance().onBuy += this.OnBuyPackClick;
+            TryOrBuyMenu.GetInstance().onTry += this.OnTryPackClick;
+            TryOrBuyMenu.GetInstance().onDismiss += this.OnDismissPackClick;
             // A price of zero or less shows an empty price label instead of "$0".
-            if (pack.GetPrice() > 0.0) {
+            if (pack.GetPrice() > 0f) {
                 TryOrBuyMenu.GetInstance().Show(pack, "$" + pack.GetPrice());
             }
             else {
@@ -199,9 +199,9 @@ public class PackSelectMenu : Menu {
     }
 
     private void DismissTryBuyDelegates() {
-        TryOrBuyMenu.GetInstance().onBuy -= new System.Action<LevelPack>(this.OnBuyPackClick);
-        TryOrBuyMenu.GetInstance().onTry -= new System.Action<LevelPack>(this.OnTryPackClick);
-        TryOrBuyMenu.GetInstance().onDismiss -= new System.Action(this.OnDismissPackClick);
+        TryOrBuyMenu.GetInstance().onBuy -= this.OnBuyPackClick;
+        TryOrBuyMenu.GetInstance().onTry -= this.OnTryPackClick;
+        TryOrBuyMenu.GetInstance().onDismiss -= this.OnDismissPackClick;
     }
 
     private void OnBuyPackClick(LevelPack pack) {

@@ -278,7 +278,7 @@ public class PawnRenderer : MonoBehaviour {
 		Vector3 startScale = trans.localScale * 1.3f;
 		// Target scale is zero, so the solved pawn shrinks away with a springy overshoot from 1.3
 		// times size.
-		Vector3 desScale = desiredScale * 0f;
+		Vector3 desScale = Vector3.zero;
 		float scaleAmp = Vector3.Distance (startScale, desScale);
 		while (true) {
 			if (effectSerial != restarts)

@@ -46,8 +46,7 @@ public class RateUsManager : MonoBehaviour {
 	
 	private DateTime lastTimeAskedForReview{
 		get{
-			DateTime date = new DateTime(long.Parse(PlayerPrefs.GetString("RateUsLastTime", "0")));
-			return date;
+			return new DateTime(long.Parse(PlayerPrefs.GetString("RateUsLastTime", "0")));
 		}
 		set{
 			PlayerPrefs.SetString("RateUsLastTime", DateTime.Now.Ticks.ToString());

@@ -27,7 +27,7 @@ public class SalePackItem : MonoBehaviour {
     }
 
     private void OnDestroy() {
-        ServerData.onReceiveSettings -= new System.Action(this.UpdateValues);
+        ServerData.onReceiveSettings -= this.UpdateValues;
     }
 
     private void Click() {
@@ -49,12 +49,12 @@ public class SalePackItem : MonoBehaviour {
         // While server data is not ready the price shows only "$", and this method subscribes
         // itself to settings arrival. Once ready it unsubscribes, so it runs at most once more.
         if (ServerData.ready) {
-            ServerData.onReceiveSettings -= new System.Action(this.UpdateValues);
+            ServerData.onReceiveSettings -= this.UpdateValues;
             this.mapper.texts["Number_Levels"].Text = "$" + this.pack["price"].ToString();
         }
         else {
             this.mapper.texts["Number_Levels"].Text = "$";
-            ServerData.onReceiveSettings += new System.Action(this.UpdateValues);
+            ServerData.onReceiveSettings += this.UpdateValues;
         }
     }
 }

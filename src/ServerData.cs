@@ -75,8 +75,7 @@ public class ServerData : MonoBehaviour {
 			if (!PlayerPrefs.HasKey("FirstInstall")) {
 				PlayerPrefs.SetString("FirstInstall", System.DateTime.Now.Ticks.ToString());
 			}
-			System.DateTime dt = new System.DateTime(long.Parse(PlayerPrefs.GetString("FirstInstall", "0")));
-			return dt;
+			return new System.DateTime(long.Parse(PlayerPrefs.GetString("FirstInstall", "0")));
 		}
 		set {
 			PlayerPrefs.SetString("FirstInstall", value.Ticks.ToString());
@@ -530,8 +529,7 @@ public class ServerData : MonoBehaviour {
 			return null;
 		}
 			
-		Hashtable FBPostHT = (Hashtable)settings[postKey];
-		return FBPostHT;
+		return (Hashtable)settings[postKey];
 		
 	}	
 }

@@ -23,8 +23,7 @@ public class SettingsMenu : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        SettingsMenu settingsMenu = gameObject.AddComponent<SettingsMenu>();
-        return settingsMenu;
+        return gameObject.AddComponent<SettingsMenu>();
     }
 
     private void Start() {
@@ -40,11 +39,11 @@ public class SettingsMenu : Menu {
             this.audioSource = this.mapper.toggleButtons["Toggle_AudioMood"].soundToPlay;
             this.mapper.toggleButtons["Toggle_AudioMood"].soundToPlay = null;
         }
-        LoginManager.onReceviedUserData += new System.Action(this.OnReceivedUserData);
+        LoginManager.onReceviedUserData += this.OnReceivedUserData;
     }
 
     private void OnDestroy() {
-        LoginManager.onReceviedUserData -= new System.Action(this.OnReceivedUserData);
+        LoginManager.onReceviedUserData -= this.OnReceivedUserData;
     }
 
     public override void Show() {
@@ -175,8 +174,8 @@ public class SettingsMenu : Menu {
         else {
             // Login handlers are added for each attempt and removed on either outcome, so a second
             // tap before the result arrives subscribes them twice.
-            LoginManager.GetInstance().onLogin += new System.Action(this.OnLogin);
-            LoginManager.GetInstance().onLoginFailed += new System.Action(this.OnLoginFailed);
+            LoginManager.GetInstance().onLogin += this.OnLogin;
+            LoginManager.GetInstance().onLoginFailed += this.OnLoginFailed;
             LoginManager.GetInstance().Login();
         }
     }
@@ -186,8 +185,8 @@ public class SettingsMenu : Menu {
     }
 
     private void UnregisterFBEvents() {
-        LoginManager.GetInstance().onLogin -= new System.Action(this.OnLogin);
-        LoginManager.GetInstance().onLoginFailed -= new System.Action(this.OnLoginFailed);
+        LoginManager.GetInstance().onLogin -= this.OnLogin;
+        LoginManager.GetInstance().onLoginFailed -= this.OnLoginFailed;
     }
 
     private void OnLogin() {

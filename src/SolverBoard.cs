@@ -193,8 +193,7 @@ public class SolverBoard {
 	}
 	
 	public sbyte[] ToPawnsSignature() {
-		sbyte[] res = (sbyte[])cells.Clone();
-		return res;
+		return (sbyte[])cells.Clone();
 	}
 	
 	public string HashKey() {
@@ -217,7 +216,7 @@ public class SolverBoard {
 		for (int y = 0; y < height; y++) {
 			for (int x = 0; x < width; x++) {
 				res *= 6;
-				res += (long) cells[GetCell(x,y)];
+				res += cells[GetCell(x,y)];
 			}
 		}
 		return res;

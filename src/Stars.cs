@@ -43,7 +43,7 @@ public class Stars : MonoBehaviour {
         for (int i = 1; i < 4; i++) {
             string key = "Star_0" + i;
             // Hiding moves the sprites 20000 units up instead of disabling them.
-            this.mapper.sprites[key].SetOffset(Vector3.zero + new Vector3(0f, (float)((!showing) ? 20000 : 0), 0f));
+            this.mapper.sprites[key].SetOffset(new Vector3(0f, showing ? 0f : 20000f, 0f));
         }
     }
 

@@ -22,20 +22,19 @@ public class StateUnsolvablePopup : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        StateUnsolvablePopup stateUnsolvablePopup = gameObject.AddComponent<StateUnsolvablePopup>();
-        return stateUnsolvablePopup;
+        return gameObject.AddComponent<StateUnsolvablePopup>();
     }
 
     public void Show(string message) {
         this.mapper.texts["Text_Body"].Text = message;
         // Subscribes Hide to the in-game back button while the popup is open. Hide removes the
         // subscription again.
-        InGameScreen.onBack += new Action(Hide);
+        InGameScreen.onBack += Hide;
         base.Show();
     }
 
     public override void Hide() {
-        InGameScreen.onBack -= new Action(Hide);
+        InGameScreen.onBack -= Hide;
         base.Hide();
     }
 

@@ -24,8 +24,7 @@ public class Store : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        Store store = gameObject.AddComponent<Store>();
-        return store;
+        return gameObject.AddComponent<Store>();
     }
 
     private void Start() {
@@ -55,7 +54,7 @@ public class Store : Menu {
             GameObject go = listObject.gameObject;
             HintStoreItem hintStoreItem = go.AddComponent<HintStoreItem>();
             hintStoreItem.LoadProduct(current);
-            hintStoreItem.onClick += new System.Action<DorberiaProduct>(this.OnPurchaseHintPack);
+            hintStoreItem.onClick += this.OnPurchaseHintPack;
             this.hintStoreItems.Add(hintStoreItem);
         }
         if (ServerData.GetInstance().GetSalePacks() != null) {
@@ -82,7 +81,7 @@ public class Store : Menu {
                 salePackItem.listObject = listObject;
                 // Sale items here are not tracked, so buying one does not remove it from this
                 // list.
-                salePackItem.onClick += new System.Action<System.Collections.Hashtable>(this.OnBuySaleClick);
+                salePackItem.onClick += this.OnBuySaleClick;
             }
         }
     }

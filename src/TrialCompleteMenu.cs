@@ -25,8 +25,7 @@ public class TrialCompleteMenu : Menu {
             Debug.LogError("menu not found!");
             return null;
         }
-        TrialCompleteMenu trialCompleteMenu = gameObject.AddComponent<TrialCompleteMenu>();
-        return trialCompleteMenu;
+        return gameObject.AddComponent<TrialCompleteMenu>();
     }
 
     /// <summary>
@@ -37,12 +36,12 @@ public class TrialCompleteMenu : Menu {
         this.pack = pack;
         this.mapper.texts["Text_Right"].Text = price;
         this.mapper.texts["Text_Right_All"].Text = priceAll;
-        InGameScreen.onBack += new Action(Hide);
+        InGameScreen.onBack += Hide;
         base.Show();
     }
 
     public override void Hide() {
-        InGameScreen.onBack -= new Action(Hide);
+        InGameScreen.onBack -= Hide;
         base.Hide();
     }
 
