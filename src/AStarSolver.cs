@@ -54,13 +54,13 @@ public class AStarSolver : Solver
 		long serial = solverBoard.Serial();
 		// The start node gets priority 1, so it is extracted first and never ends the search, even
 		// if the bound would be 0.
-		SearchNode hs = new SearchNode(serial, pawnSignature, Board.Movement.Start, 1, 0, null);
+		SearchNode startNode = new SearchNode(serial, pawnSignature, Board.Movement.Start, 1, 0, null);
 		
 		Dictionary<long, SearchNode> visited = new Dictionary<long, SearchNode>();
 		openList = new OpenSet();
 		
 		SearchNode lastClone = null;
-		openList.Add(hs);
+		openList.Add(startNode);
 		
 		while (openList.HasNext()) {
 			nodesChecked++;

@@ -402,11 +402,11 @@ public class Board {
         }
 
         // Colours cycle 0..numberOfColors-1; e.g. 5 pawns and 3 colours give 0,1,2,0,1.
-        int id = 0;
+        int color = 0;
         foreach( Pawn pawn in pawns ) {
-            pawn.color = id++;
-            if(id >= numberOfColors) {
-                id = 0;
+            pawn.color = color++;
+            if(color >= numberOfColors) {
+                color = 0;
             }
         }
     }

@@ -99,8 +99,8 @@ public class Cell {
         if(IsBlocked()) {
             Debug.LogError("Cant Add Goal over Block");
         }
-        Goal hasGoal = GetGoal();
-        if(hasGoal != null) {
+        Goal existingGoal = GetGoal();
+        if(existingGoal != null) {
             Debug.LogError("Cant Add Goal over Goal");
             return;
         }

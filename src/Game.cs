@@ -162,9 +162,9 @@ public class Game : MonoBehaviour {
 		// Setup Views and solver
 		
 		if (isNewBoard) {
-			GameObject gameObject = Instantiate(Resources.Load("GameItems/BoardRenderer")) as GameObject;
-			gameObject.transform.parent = transform;
-			boardRenderer = gameObject.GetComponent<BoardRenderer>();
+			GameObject go = Instantiate(Resources.Load("GameItems/BoardRenderer")) as GameObject;
+			go.transform.parent = transform;
+			boardRenderer = go.GetComponent<BoardRenderer>();
 			boardRenderer.Setup(board);
 			boardRenderer.onNewBoardTransitionEnd += OnNewBoardTransitionEnd;
 			

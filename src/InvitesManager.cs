@@ -64,8 +64,8 @@ public class InvitesManager : MonoBehaviour {
 		// AddComponent runs Awake, which sets instance before it is returned.
 		if (instance == null)
 		{
-			GameObject gameObject = new GameObject("InvitesManager");
-			gameObject.AddComponent<InvitesManager>();
+			GameObject go = new GameObject("InvitesManager");
+			go.AddComponent<InvitesManager>();
 		}
 		return instance;
 	}

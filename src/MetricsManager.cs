@@ -56,14 +56,14 @@ public class MetricsManager : MonoBehaviour {
 	private long GetSessionId() {
 		Crc32 crc32 = new Crc32 ();
 		MemoryStream ms = new MemoryStream (Encoding.UTF8.GetBytes (device.udid));
-		byte[] b0 = crc32.ComputeHash (ms);
+		byte[] udidCrc = crc32.ComputeHash (ms);
 		
 		ms = new MemoryStream (Encoding.UTF8.GetBytes (DateTime.Now.Ticks.ToString ()));
-		byte[] b1 = crc32.ComputeHash (ms);
+		byte[] ticksCrc = crc32.ComputeHash (ms);
 		
 		byte[] bytes = new  byte[8];
 		for (int i = 0; i < 8; i++) {
-			bytes [i] = i < 4 ? b0[i] : b1[i-4];
+			bytes [i] = i < 4 ? udidCrc[i] : ticksCrc[i-4];
 		}
 
 		sessionId = BitConverter.ToInt64 (bytes, 0);

@@ -22,12 +22,12 @@ public class PackCompletedMenu : Menu {
     /// call.
     /// </summary>
     private static PackCompletedMenu MakeInstance() {
-        GameObject gameObject = GameObject.Find("Popup_PackEnd");
-        if (gameObject == null) {
+        GameObject go = GameObject.Find("Popup_PackEnd");
+        if (go == null) {
             Debug.LogError("menu not found!");
             return null;
         }
-        return gameObject.AddComponent<PackCompletedMenu>();
+        return go.AddComponent<PackCompletedMenu>();
     }
 
     public override void Show() {

@@ -7,8 +7,8 @@ public class PackManager : MonoBehaviour {
 	private static PackManager instance;
 	public static PackManager GetInstance(){
 		if(instance == null){
-			GameObject gameObject = new GameObject("PackManager");
-			instance = gameObject.AddComponent<PackManager>();
+			GameObject go = new GameObject("PackManager");
+			instance = go.AddComponent<PackManager>();
 		}
 		return instance;
 	}

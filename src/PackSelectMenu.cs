@@ -22,12 +22,12 @@ public class PackSelectMenu : Menu {
     }
 
     private static PackSelectMenu MakeInstance() {
-        GameObject gameObject = GameObject.Find("Screen_LevelPacks");
-        if (gameObject == null) {
+        GameObject go = GameObject.Find("Screen_LevelPacks");
+        if (go == null) {
             Debug.LogError("menu not found!");
             return null;
         }
-        PackSelectMenu packSelectMenu = gameObject.AddComponent<PackSelectMenu>();
+        PackSelectMenu packSelectMenu = go.AddComponent<PackSelectMenu>();
         // The list is filled as soon as the component is created, before Start runs. Show stays
         // deferred until the fill sets isReady.
         packSelectMenu.FillPackList();
@@ -233,9 +233,9 @@ public class PackSelectMenu : Menu {
         foreach (LevelPackItem levelPackItem in this.levelPackItems) {
             levelPackItem.UpdateValues();
         }
-        foreach (SalePackItem current in this.salePackItems) {
-            if (Purchaser.GetInstance().HasPurchased(current.pack["id"].ToString())) {
-                this.mapper.scrollList.RemoveItem(current.listObject, true);
+        foreach (SalePackItem salePackItem in this.salePackItems) {
+            if (Purchaser.GetInstance().HasPurchased(salePackItem.pack["id"].ToString())) {
+                this.mapper.scrollList.RemoveItem(salePackItem.listObject, true);
             }
         }
     }

@@ -5,8 +5,8 @@ public class Purchaser : MonoBehaviour {
 	private static Purchaser instance;
 	public static Purchaser GetInstance(){
 		if(instance == null){
-			GameObject gameObject = new GameObject("Purchaser");
-			gameObject.AddComponent<Purchaser>();
+			GameObject go = new GameObject("Purchaser");
+			go.AddComponent<Purchaser>();
 		}
 		return instance;
 	}
@@ -110,8 +110,8 @@ public class Purchaser : MonoBehaviour {
 		return PlayerPrefs.GetInt("NumberOfPurchases", 0);
 	}
 	
-	private static void SetNumberOfPurchases( int num ){
-		PlayerPrefs.SetInt("NumberOfPurchases", num);
+	private static void SetNumberOfPurchases( int numberOfPurchases ){
+		PlayerPrefs.SetInt("NumberOfPurchases", numberOfPurchases);
 	}
 	
 	public void RestoreTransactions(){

@@ -6,8 +6,8 @@ public class RateUsManager : MonoBehaviour {
 	private static RateUsManager instance;
 	public static RateUsManager GetInstance(){
 		if(instance == null){
-			GameObject gameObject = new GameObject("RateUsManager");
-			gameObject.AddComponent<RateUsManager>();
+			GameObject go = new GameObject("RateUsManager");
+			go.AddComponent<RateUsManager>();
 		}
 		return instance;
 	}

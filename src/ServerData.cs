@@ -44,7 +44,7 @@ public class ServerData : MonoBehaviour {
 	/// Serial counter for settings download attempts; a retry after maintenance compares against it
 	/// to tell whether a later attempt has already run.
 	/// </summary>
-	private int s;
+	private int settingsAttempt;
 	
 	
 	public static string audioMood {
@@ -280,10 +280,10 @@ public class ServerData : MonoBehaviour {
 				yield return true;
 			}
 			if (debugLog) {
-			Debug.Log(Time.time+"Getting settings file "+settingsURL+"       attempt : "+s);
+			Debug.Log(Time.time+"Getting settings file "+settingsURL+"       attempt : "+settingsAttempt);
 			}
 			
-			int serial = ++s;
+			int serial = ++settingsAttempt;
 			
 			WWW www = new WWW(settingsURL);
 			yield return www;
@@ -311,7 +311,7 @@ public class ServerData : MonoBehaviour {
 						yield return new WaitForSeconds(60);
 						// The serial check stops this loop if the counter moved on while it
 						// waited.
-						if (s != serial) {
+						if (settingsAttempt != serial) {
 							// someone has already attempted to redo this and succeeded.
 							yield break;
 						} else {
@@ -460,14 +460,14 @@ public class ServerData : MonoBehaviour {
 		if (settings == null) {
 			return true;
 		}
-		string promoKey = "AppGratisAds";
-		if (!settings.ContainsKey(promoKey)) {
+		string adsKey = "AppGratisAds";
+		if (!settings.ContainsKey(adsKey)) {
 			return true;
 		}
 		if (debugLog) {
-			Debug.Log("settings[key] "+settings[promoKey]);
+			Debug.Log("settings[key] "+settings[adsKey]);
 		}
-		return UVUtil.ToLong(settings[promoKey]) == 1;
+		return UVUtil.ToLong(settings[adsKey]) == 1;
 	}
 	
 	

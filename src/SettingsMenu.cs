@@ -18,12 +18,12 @@ public class SettingsMenu : Menu {
     }
 
     private static SettingsMenu MakeInstance() {
-        GameObject gameObject = GameObject.Find("Screen_Settings");
-        if (gameObject == null) {
+        GameObject go = GameObject.Find("Screen_Settings");
+        if (go == null) {
             Debug.LogError("menu not found!");
             return null;
         }
-        return gameObject.AddComponent<SettingsMenu>();
+        return go.AddComponent<SettingsMenu>();
     }
 
     private void Start() {
@@ -154,15 +154,15 @@ public class SettingsMenu : Menu {
     /// nothing and do no harm.
     /// </summary>
     private void RemovePromoItem() {
-        int? num = null;
+        int? promoIndex = null;
         for (int i = 0; i < this.mapper.scrollList.Count; i++) {
             if (this.mapper.scrollList.GetItem(i).gameObject.name.Contains("PromoCode")) {
-                num = i;
+                promoIndex = i;
                 break;
             }
         }
-        if (num.HasValue) {
-            this.mapper.scrollList.RemoveItem(num.Value, true);
+        if (promoIndex.HasValue) {
+            this.mapper.scrollList.RemoveItem(promoIndex.Value, true);
         }
     }
 

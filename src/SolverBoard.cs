@@ -182,8 +182,8 @@ public class SolverBoard {
 	
 	public bool IsSolved() {
 		foreach (GoalS goal in goals) {
-			sbyte cell = GetPawn(cells[GetCell(goal.x, goal.y)]);
-			if(cell != goal.color) return false;
+			sbyte pawn = GetPawn(cells[GetCell(goal.x, goal.y)]);
+			if(pawn != goal.color) return false;
 		}
 		return true;
 	}

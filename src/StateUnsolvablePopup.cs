@@ -17,12 +17,12 @@ public class StateUnsolvablePopup : Menu {
     }
 
     private static StateUnsolvablePopup MakeInstance() {
-        GameObject gameObject = GameObject.Find("Popup_StateUnsolvable");
-        if (gameObject == null) {
+        GameObject go = GameObject.Find("Popup_StateUnsolvable");
+        if (go == null) {
             Debug.LogError("menu not found!");
             return null;
         }
-        return gameObject.AddComponent<StateUnsolvablePopup>();
+        return go.AddComponent<StateUnsolvablePopup>();
     }
 
     public void Show(string message) {

@@ -19,12 +19,12 @@ public class Store : Menu {
     }
 
     private static Store MakeInstance() {
-        GameObject gameObject = GameObject.Find("Screen_Store");
-        if (gameObject == null) {
+        GameObject go = GameObject.Find("Screen_Store");
+        if (go == null) {
             Debug.LogError("menu not found!");
             return null;
         }
-        return gameObject.AddComponent<Store>();
+        return go.AddComponent<Store>();
     }
 
     private void Start() {
@@ -46,14 +46,14 @@ public class Store : Menu {
         this.mapper.scrollList.ClearList(true);
         // Requires ServerData.instance to exist when Start runs. Products whose identifier
         // contains "hintpack4" are never listed.
-        foreach (DorberiaProduct current in ServerData.instance.GetHintPacksForSale()) {
-            if (current.getProductIdentifier().Contains("hintpack4")) {
+        foreach (DorberiaProduct product in ServerData.instance.GetHintPacksForSale()) {
+            if (product.getProductIdentifier().Contains("hintpack4")) {
                 continue;
             }
             IUIListObject listObject = this.mapper.scrollList.CreateItem((GameObject)UnityEngine.Resources.Load("MenuItems/Button_HintsPack_01"));
             GameObject go = listObject.gameObject;
             HintStoreItem hintStoreItem = go.AddComponent<HintStoreItem>();
-            hintStoreItem.LoadProduct(current);
+            hintStoreItem.LoadProduct(product);
             hintStoreItem.onClick += this.OnPurchaseHintPack;
             this.hintStoreItems.Add(hintStoreItem);
         }

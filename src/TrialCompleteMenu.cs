@@ -20,12 +20,12 @@ public class TrialCompleteMenu : Menu {
     }
 
     private static TrialCompleteMenu MakeInstance() {
-        GameObject gameObject = GameObject.Find("Popup_TryPack_02");
-        if (gameObject == null) {
+        GameObject go = GameObject.Find("Popup_TryPack_02");
+        if (go == null) {
             Debug.LogError("menu not found!");
             return null;
         }
-        return gameObject.AddComponent<TrialCompleteMenu>();
+        return go.AddComponent<TrialCompleteMenu>();
     }
 
     /// <summary>
